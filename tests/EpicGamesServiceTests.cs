@@ -36,7 +36,6 @@ public class EpicGamesServiceTests
     {
         service.StartCoroutine(service.Initialize());
         var platform = PlatformInterface.lastCreated;
-        RunFrames(0.2);
 
         Assert.True(platform.released);
         Assert.False(PlatformInterface.initialized);
