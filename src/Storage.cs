@@ -296,6 +296,7 @@ namespace SoldeNix.PlatformServices.EGS
                 {
                     success = false;
                     callback(HandleException(ex));
+                    return;
                 }
             }
             if (success)
@@ -318,6 +319,7 @@ namespace SoldeNix.PlatformServices.EGS
                 {
                     success = false;
                     callback(HandleException(ex));
+                    return;
                 }
             }
             if (success)

@@ -64,8 +64,10 @@ public class StorageTests : IDisposable
         storage.LoadBlobs(new[] { "a.txt", "b/b.txt" }, (StorageResult loaded, (string, string)[] blobs) => { results.Add(loaded); texts = blobs; });
         storage.LoadBlobs(new[] { "c.bin" }, (StorageResult loaded, (string, byte[])[] blobs) => { results.Add(loaded); bytes = blobs; });
         storage.LoadBlobs(new[] { "a.txt", "none.txt" }, (StorageResult loaded, (string, string)[] blobs) => { results.Add(loaded); missing = blobs; });
+        storage.SaveBlobs(new[] { ("b", "B"), ("b", "B") }, results.Add);
+        storage.SaveBlobs(new[] { ("b", new byte[] { 1 }), ("b", new byte[] { 1 }) }, results.Add);
 
-        Assert.Equal(new[] { Success, Success, Success, Success, FileNotInDirectory }, results);
+        Assert.Equal(new[] { Success, Success, Success, Success, FileNotInDirectory, InsufficientPermission, InsufficientPermission }, results);
         Assert.Equal(new[] { ("a.txt", "A"), ("b/b.txt", "B") }, texts);
         Assert.Equal("c.bin", bytes[0].Item1);
         Assert.Equal(new byte[] { 3 }, bytes[0].Item2);
