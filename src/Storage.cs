@@ -296,7 +296,7 @@ namespace SoldeNix.PlatformServices.EGS
                 {
                     success = false;
                     callback(HandleException(ex));
-                    return;
+                    break;
                 }
             }
             if (success)
@@ -319,7 +319,7 @@ namespace SoldeNix.PlatformServices.EGS
                 {
                     success = false;
                     callback(HandleException(ex));
-                    return;
+                    break;
                 }
             }
             if (success)
