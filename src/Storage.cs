@@ -284,13 +284,13 @@ namespace SoldeNix.PlatformServices.EGS
         public void SaveBlobs((string, string)[] blobs, OnSaveBlobComplete callback)
         {
             var success = true;
-            foreach ((var item1, var item2) in blobs)
+            foreach ((var path, var contents) in blobs)
             {
                 try
                 {
-                    var fullPath = Combine(RootPath, item1);
+                    var fullPath = Combine(RootPath, path);
                     Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
-                    File.WriteAllText(fullPath, item2);
+                    File.WriteAllText(fullPath, contents);
                 }
                 catch (Exception ex)
                 {
@@ -307,13 +307,13 @@ namespace SoldeNix.PlatformServices.EGS
         public void SaveBlobs((string, byte[])[] blobs, OnSaveBlobComplete callback)
         {
             var success = true;
-            foreach ((var item1, var item2) in blobs)
+            foreach ((var path, var contents) in blobs)
             {
                 try
                 {
-                    var fullPath = Combine(RootPath, item1);
+                    var fullPath = Combine(RootPath, path);
                     Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
-                    File.WriteAllBytes(fullPath, item2);
+                    File.WriteAllBytes(fullPath, contents);
                 }
                 catch (Exception ex)
                 {
